@@ -1,4 +1,3 @@
-using FileHiderPro;
 using Support.Lookup;
 using Xunit;
 
