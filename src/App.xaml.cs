@@ -78,7 +78,7 @@ namespace FileHiderPro
                     // The prompt needs a real window handle to attach to while the main window
                     // stays unshown.
                     new WindowInteropHelper(mw).EnsureHandle();
-                    string? entered = mw.PrivatePrompt(Lang.Get("كلمة مرور البرنامج:"), obscureInput: false);
+                    string? entered = mw.PrivatePrompt(Lang.Get("كلمة مرور البرنامج:"), obscureInput: true);
                     // A null result means the prompt was cancelled: exit code 1 with no message. A
                     // wrong entry shows an error first, then also exits with 1.
                     if (entered == null || entered != password)

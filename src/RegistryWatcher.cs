@@ -26,10 +26,11 @@ namespace FileHiderPro
 
         public void Start(Action onChanged)
         {
-            // A second Start while the loop is alive is ignored, keeping the earlier callback.
+            // A second Start while the loop is alive keeps the earlier callback, but cancels a
+            // Stop that the blocked loop has not seen yet.
+            _isStop = false;
             if (_watchThread != null && _watchThread.IsAlive) return;
             _onChanged = onChanged;
-            _isStop = false;
             _watchThread = new Thread(WatchLoop) { IsBackground = true };
             _watchThread.Start();
         }
