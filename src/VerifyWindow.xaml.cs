@@ -1,6 +1,5 @@
 using System;
 using System.Net.Http;
-using System.Text.Json;
 using System.Windows;
 using System.Windows.Input;
 using System.Threading.Tasks;
@@ -46,7 +45,7 @@ namespace FileHiderPro
             {
                 PwdInput.Focus();
                 Keyboard.Focus(PwdInput);
-            }), System.Windows.Threading.DispatcherPriority.ContextIdle);
+            }), DispatcherPriority.ContextIdle);
         }
 
         private void BtnConfirm_Click(object sender, RoutedEventArgs e)
