@@ -42,9 +42,9 @@ namespace FileHiderPro
 
         private void WatchLoop()
         {
-            IntPtr ptr;
+            IntPtr keyHandle;
             // If the key cannot be opened the thread ends at once and no change is ever reported.
-            if (RegOpenKeyEx(HKEY_CURRENT_USER, @"Control Panel\Desktop", 0, KEY_READ, out ptr) == 0)
+            if (RegOpenKeyEx(HKEY_CURRENT_USER, @"Control Panel\Desktop", 0, KEY_READ, out keyHandle) == 0)
             {
                 // Stop only takes effect after the next change wakes the blocking call; until then
                 // the thread stays parked and the key stays open.
@@ -52,12 +52,12 @@ namespace FileHiderPro
                 {
                     // Blocks this thread until a value under the key (or any subkey) is set, so
                     // each pass of the loop handles one change.
-                    RegNotifyChangeKeyValue(ptr, true, REG_NOTIFY_CHANGE_LAST_SET, IntPtr.Zero, false);
+                    RegNotifyChangeKeyValue(keyHandle, true, REG_NOTIFY_CHANGE_LAST_SET, IntPtr.Zero, false);
                     // Re-checks the flag so a change that arrives after Stop does not fire the
                     // callback.
                     if (!_isStop) _onChanged?.Invoke();
                 }
-                RegCloseKey(ptr);
+                RegCloseKey(keyHandle);
             }
         }
     }
